@@ -23,7 +23,7 @@ namespace lib.jlock.gui
             Text = "JLock Files Encryption";
 
             // Re-reads the paths that the pipe's thread adds
-            var timer = new Timer { Enabled = true };
+            var timer = new Timer();
             timer.Tick += (s, e) =>
             {
                 if (list.Items.Count != Base.Instance.files.Count)
@@ -32,6 +32,7 @@ namespace lib.jlock.gui
                     list.Items.AddRange(Base.Instance.files.ToArray());
                 }
             };
+            Load += (s, e) => timer.Start();
         }
 
         private void Open(bool encrypt)
