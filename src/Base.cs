@@ -40,10 +40,10 @@ namespace jlock_win32
         /// </summary>
         public Form Initialize(string[] args)
         {
-            // The mutex name comes from the assembly GUID, so every copy of this build shares it;
+            // The mutex name comes from the assembly GUID and user, so each user's copies share it;
             // the "Global\\" prefix makes it visible across user sessions, not just the current
             // one.
-            mutex = new Mutex(false, "Global\\" + GetApplicationGUID());
+            mutex = new Mutex(false, "Global\\" + GetApplicationGUID() + Environment.UserName);
 
             // if a process is already running, send this information through the pipe and fails
             if (!mutex.WaitOne(25))

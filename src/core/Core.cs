@@ -54,7 +54,7 @@ namespace lib.jlock.core
         {
             new Thread(() =>
             {
-                using (var pipe = new NamedPipeServerStream(pipeName))
+                using (var pipe = new NamedPipeServerStream(pipeName + Environment.UserName))
                     while (true)
                     {
                         pipe.WaitForConnection();
@@ -73,7 +73,7 @@ namespace lib.jlock.core
 
         public PipeClient(string pipeName)
         {
-            var pipe = new NamedPipeClientStream(pipeName);
+            var pipe = new NamedPipeClientStream(pipeName + Environment.UserName);
             pipe.Connect();
             writer = new StreamWriter(pipe) { AutoFlush = true };
         }
