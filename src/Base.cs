@@ -98,10 +98,10 @@ namespace jlock_win32
 
         public string GetApplicationGUID()
         {
-            var assemblyx = typeof(Program).Assembly;
+            var assembly = typeof(Program).Assembly;
             // Index 0 throws if the assembly carries no GuidAttribute, so start-up depends on that
             // attribute being present.
-            var attribute = (GuidAttribute)assemblyx.GetCustomAttributes(typeof(GuidAttribute), true)[0];
+            var attribute = (GuidAttribute)assembly.GetCustomAttributes(typeof(GuidAttribute), true)[0];
             return attribute.Value;
         }
 
